@@ -538,10 +538,10 @@ namespace Daltevik
                     return;
                 }
 
-                // A second character ':' means a drive-letter path, so the input is treated as a
-                // local file. A file that no longer exists can be fetched again from the url
-                // recorded when it was saved.
-                if (uri.Length > 2 && uri[1] == ':')
+                // A second character ':' means a drive-letter path, and a leading '/' a rooted path,
+                // so the input is treated as a local file. A file that no longer exists can be
+                // fetched again from the url recorded when it was saved.
+                if (uri.Length > 2 && (uri[1] == ':' || uri[0] == '/'))
                 {// there is a file name at front
                     if (!File.Exists(uri))
                     {
@@ -1165,7 +1165,7 @@ namespace Daltevik
                         source = source.Insert(tag_start + 1, mark_start_tag);
                         tag_end = -1;
                     }
-                    else if (i == start)
+                    if (tag_end >= 0 && i == start)
                     {
                         tag_start = i;
                         if (tag_end < Length)

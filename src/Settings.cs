@@ -16,15 +16,13 @@ namespace Daltevik
         }
 
         /// <summary>
-        /// Every setting is read before saving: under Mono a setting that was never read is saved
-        /// empty.
+        /// Every setting is set to its own value before saving: under Mono a setting that was not
+        /// set is saved empty.
         /// </summary>
         public override void Save()
         {
             foreach (SettingsProperty p in Properties)
-            {
-                object value = this[p.Name];
-            }
+                this[p.Name] = this[p.Name];
             base.Save();
         }
 

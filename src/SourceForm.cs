@@ -59,6 +59,11 @@ namespace Daltevik
             BrowserForm.This.FileClick(this);
         }
 
+        private void Settings_Click(object sender, EventArgs e)
+        {
+            SettingsForm.ThisShow(SettingsForm.Page.BROWSER);
+        }
+
         private void Parse_Click(object sender, EventArgs e)
         {
             Regex regex;
@@ -130,9 +135,9 @@ namespace Daltevik
 
         private void SourceForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Confirmation is asked only when the browser window is closed, since closing this
-            // window then exits the program.
-            if (!BrowserForm.Opened && !Message.YesNo("Exiting " + Application.ProductName + ". Proceed?"))
+            // Confirmation is asked only when the browser window is closed or hidden, since
+            // closing this window then exits the program.
+            if (!(BrowserForm.Opened && BrowserForm.This.Visible) && !Message.YesNo("Exiting " + Application.ProductName + ". Proceed?"))
             {
                 e.Cancel = true;
                 return;
@@ -147,6 +152,7 @@ namespace Daltevik
         private System.Windows.Forms.TextBox RegexBox;
         private System.Windows.Forms.Button Parse;
         private System.Windows.Forms.Button OpenFile;
+        private System.Windows.Forms.Button bSettings;
         private void InitializeComponent()
         {
             this.source = new System.Windows.Forms.TextBox();
@@ -155,6 +161,7 @@ namespace Daltevik
             this.RegexBox = new System.Windows.Forms.TextBox();
             this.Parse = new System.Windows.Forms.Button();
             this.OpenFile = new System.Windows.Forms.Button();
+            this.bSettings = new System.Windows.Forms.Button();
             this.panel1.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -176,6 +183,7 @@ namespace Daltevik
             this.panel1.Controls.Add(this.RegexBox);
             this.panel1.Controls.Add(this.Parse);
             this.panel1.Controls.Add(this.OpenFile);
+            this.panel1.Controls.Add(this.bSettings);
             this.panel1.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.panel1.Name = "panel1";
             this.panel1.Size = new System.Drawing.Size(890, 30);
@@ -196,13 +204,13 @@ namespace Daltevik
             this.RegexBox.Font = new System.Drawing.Font("Courier New", 9.75F);
             this.RegexBox.Location = new System.Drawing.Point(46, 4);
             this.RegexBox.Name = "RegexBox";
-            this.RegexBox.Size = new System.Drawing.Size(674, 22);
+            this.RegexBox.Size = new System.Drawing.Size(594, 22);
             this.RegexBox.TabIndex = 0;
             // 
             // Parse
             // 
             this.Parse.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.Parse.Location = new System.Drawing.Point(724, 3);
+            this.Parse.Location = new System.Drawing.Point(644, 3);
             this.Parse.Name = "Parse";
             this.Parse.Size = new System.Drawing.Size(75, 23);
             this.Parse.TabIndex = 1;
@@ -212,12 +220,22 @@ namespace Daltevik
             // OpenFile
             // 
             this.OpenFile.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.OpenFile.Location = new System.Drawing.Point(803, 3);
+            this.OpenFile.Location = new System.Drawing.Point(723, 3);
             this.OpenFile.Name = "OpenFile";
             this.OpenFile.Size = new System.Drawing.Size(84, 23);
             this.OpenFile.TabIndex = 2;
             this.OpenFile.Text = "Open file";
             this.OpenFile.Click += new System.EventHandler(this.OpenFile_Click);
+            // 
+            // bSettings
+            // 
+            this.bSettings.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.bSettings.Location = new System.Drawing.Point(811, 3);
+            this.bSettings.Name = "bSettings";
+            this.bSettings.Size = new System.Drawing.Size(76, 23);
+            this.bSettings.TabIndex = 3;
+            this.bSettings.Text = "Settings";
+            this.bSettings.Click += new System.EventHandler(this.Settings_Click);
             // 
             // SourceForm
             // 

@@ -325,7 +325,8 @@ namespace Daltevik
             Uri.BackColor = Color.Empty;
             if (This.browser.ReadyState != "complete" && This.browser.ReadyState != "interactive")
                 set_status("Browser could not stop. Wait or try again.");
-            set_status("Browser Stopped");
+            else
+                set_status("Browser Stopped");
         }
 
         private void browser_ReadyStateChanged(object sender, onlyconnect.ReadyStateChangedEventArgs e)
@@ -488,7 +489,8 @@ namespace Daltevik
                     if (new_position >= 0)
                     {//saved to an already registered file
                         uri_memory[new_position] = file_dialog.FileName;
-                        uri_memory.RemoveAt(old_position);
+                        if (old_position >= 0 && old_position != new_position)
+                            uri_memory.RemoveAt(old_position);
                     }
                     else
                     {
@@ -654,12 +656,17 @@ namespace Daltevik
 
                     Font f = new Font(e.Font, FontStyle.Regular);
                     e.Graphics.DrawString(url, e.Font, brush_url, point, stringFormat);
+                    f.Dispose();
+                    brush_delimiter.Dispose();
                 }
                 else
                     e.Graphics.DrawString(item, e.Font, brush_file, point, stringFormat);
+                brush_file.Dispose();
             }
             else
                 e.Graphics.DrawString(item, e.Font, brush_url, point, stringFormat);
+            brush_url.Dispose();
+            stringFormat.Dispose();
             e.DrawFocusRectangle();
         }
 
@@ -1199,7 +1206,7 @@ namespace Daltevik
             SortedList sorted_highlights = new SortedList();//capture starts determined end highlighting order
             foreach (SourceForm.CaptureLabel h in SourceForm.This.CaptureLabels)
                 if (h.level == level)
-                    sorted_highlights.Add(h.start, h);
+                    sorted_highlights[h.start] = h;
 
             // Renders the plain document first, so selections are made on an unmarked page.
             This.SynchronizeDocument();
@@ -1238,6 +1245,7 @@ namespace Daltevik
                             string html = source.Substring(highlight_start, highlight_end - highlight_start);
                             int visible_text_count = get_visible_text_count(source, html, highlight_start);
                             find_and_highlight_in_browser(source, html, visible_text_count);
+                            highlight_start = -1;
                         }
                 }
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -152,6 +153,39 @@ namespace Daltevik.Tests
             pages[path] = html;
             return root + path.Substring(1);
         }
+        /// <summary>
+        /// Presses Save and answers its file dialog with path, and Yes to the question whether to
+        /// replace it, from a timer that ticks inside the dialogs' own message loops.
+        /// </summary>
+        static void save_as(string path)
+        {
+            bool named = false;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                foreach (Form f in new ArrayList(Application.OpenForms))
+                    if (f.GetType().Name == "MessageBoxForm")
+                        f.DialogResult = DialogResult.Yes;
+                    else if (f.GetType().Name == "DialogForm" && !named)
+                    {
+                        named = true;
+                        object dialog = get(f, "owner");
+                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
+                        // Posted, so this tick ends and the next one can answer the question.
+                        f.BeginInvoke((MethodInvoker)((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).PerformClick);
+                    }
+            };
+            timer.Start();
+            try
+            {
+                click(b, "Save");
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+        }
 
         // --- the jobs ------------------------------------------------------------------------
         [Fact]
@@ -248,6 +282,32 @@ namespace Daltevik.Tests
                 pump_until(() => browser.ReadyState == "complete");
                 Assert.Equal(url, Document.Uri);
                 Assert.Equal("<p>Fresh</p>", Document.Source);
+            });
+        }
+
+        [Fact]
+        public void Save_writes_the_source_under_its_url_and_the_file_takes_its_place_in_the_history()
+        {
+            ui(() =>
+            {
+                string url = serve("/save", "<p>Kept</p>");
+                enter_uri(url);
+                // An empty folder: under Mono the dialog can hang making thumbnails of the files it lists.
+                string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "daltevik-" + Guid.NewGuid().ToString("N"))).FullName;
+                Settings.Default.BrowserFormInitialDirectory = dir;
+                string f = Path.Combine(dir, "saved.htm");
+                save_as(f);
+                Assert.Equal("<!-- " + Program.AppTitle + " added: \nurl='" + url + "'-->\n\n<p>Kept</p>", File.ReadAllText(f));
+                ComboBox box = (ComboBox)get(b, "Uri");
+                call(b, "Uri_DropDown", box, EventArgs.Empty);
+                Assert.Contains(f, box.Items.Cast<string>());
+                Assert.DoesNotContain(url, box.Items.Cast<string>());
+
+                // Saved over itself, the current file keeps its entry.
+                enter_uri(f);
+                save_as(f);
+                call(b, "Uri_DropDown", box, EventArgs.Empty);
+                Assert.Contains(f, box.Items.Cast<string>());
             });
         }
 

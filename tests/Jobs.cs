@@ -104,9 +104,15 @@ namespace Daltevik.Tests
             }
             Assert.True(done());
         }
+        /// <summary>
+        /// Reads a private field, declared on the object's own type or on a type it derives from.
+        /// </summary>
         static object get(object o, string name)
         {
-            return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+            Type t = o.GetType();
+            while (t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null)
+                t = t.BaseType;
+            return t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
         }
         static void call(object o, string name, params object[] args)
         {
@@ -171,9 +177,9 @@ namespace Daltevik.Tests
                     {
                         named = true;
                         object dialog = get(f, "owner");
-                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
+                        ((ComboBox)get(dialog, "fileNameComboBox")).Text = path;
                         // Posted, so this tick ends and the next one can answer the question.
-                        f.BeginInvoke((MethodInvoker)((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).PerformClick);
+                        f.BeginInvoke((MethodInvoker)((Button)get(dialog, "openSaveButton")).PerformClick);
                     }
             };
             timer.Start();

@@ -177,11 +177,11 @@ namespace Daltevik
         }
         private void FindBox_TextChanged(object sender, System.EventArgs e)
         {
-            mshtml.HTMLDocument dd = browser.Document;
+            mshtml.HTMLDocument html_document = browser.Document;
             // The selection is cleared and the body focused so the new search starts from the top
             // of the page.
-            dd.selection.empty();
-            ((mshtml.IHTMLElement2)dd.body).focus();
+            html_document.selection.empty();
+            ((mshtml.IHTMLElement2)html_document.body).focus();
             find(false);
             FindBox.Focus();
         }
@@ -198,8 +198,8 @@ namespace Daltevik
                 // The selection is located in the source by counting how many times its first
                 // character occurs earlier in the rendered page. For example, a selection "abc"
                 // with two earlier 'a' characters gives c = 2.
-                mshtml.IHTMLTxtRange r0 = (mshtml.IHTMLTxtRange)browser.Document.selection.createRange();
-                string t = r0.text;
+                mshtml.IHTMLTxtRange selection = (mshtml.IHTMLTxtRange)browser.Document.selection.createRange();
+                string t = selection.text;
                 if (!string.IsNullOrEmpty(t))
                 {
                     mshtml.IHTMLTxtRange r = (mshtml.IHTMLTxtRange)browser.Document.selection.createRange();
@@ -208,11 +208,11 @@ namespace Daltevik
                     r.moveStart("character", -Document.Source.Length);
                     r.moveEnd("character", Document.Source.Length);
                     t = t.Trim();
-                    string fc = t[0].ToString();
+                    string first_char = t[0].ToString();
                     int c = 0;
-                    while (r.findText(fc, 0, 0))
+                    while (r.findText(first_char, 0, 0))
                     {
-                        if (r0.inRange(r))
+                        if (selection.inRange(r))
                             break;
                         c++;
                         // After each hit the range is reopened to the page end and moved one
@@ -571,10 +571,10 @@ namespace Daltevik
                 // The scroll offset is taken before reloading. It is restored only when it was
                 // nonzero, and only after the page reports complete, because until then there is
                 // no element to scroll.
-                int r0 = 0;
-                mshtml.IHTMLElement e0 = BrowserForm.This.browser.Document.documentElement;
-                if (e0 != null)
-                    r0 = (int)e0.getAttribute("scrollTop", 0);
+                int scroll_top = 0;
+                mshtml.IHTMLElement root = BrowserForm.This.browser.Document.documentElement;
+                if (root != null)
+                    scroll_top = (int)root.getAttribute("scrollTop", 0);
                 string uri = null;
                 // A local file can be refreshed only through the url remembered for it. Without
                 // one, the user is told and nothing is reloaded.
@@ -594,11 +594,11 @@ namespace Daltevik
                 BrowserForm.This.Uri.BackColor = BrowserForm.UriBusyBackColor;
                 LastNavigatedUri = uri;
                 BrowserForm.This.browser.LoadUrl(uri);
-                if (r0 != 0)
+                if (scroll_top != 0)
                 {
                     while (BrowserForm.This.browser.ReadyState != "complete")
                         Application.DoEvents();
-                    BrowserForm.This.browser.Document.documentElement.setAttribute("scrollTop", r0, 0);
+                    BrowserForm.This.browser.Document.documentElement.setAttribute("scrollTop", scroll_top, 0);
                 }
             }
         }
@@ -1288,9 +1288,9 @@ namespace Daltevik
         /// </summary>
         void find_and_highlight_in_browser(string source, string part_label, int part_label_count)
         {
-            mshtml.HTMLDocument dd = browser.Document;
-            dd.selection.empty();
-            ((mshtml.IHTMLElement2)dd.body).focus();
+            mshtml.HTMLDocument html_document = browser.Document;
+            html_document.selection.empty();
+            ((mshtml.IHTMLElement2)html_document.body).focus();
             mshtml.IHTMLTxtRange r = (mshtml.IHTMLTxtRange)browser.Document.selection.createRange();
             r.moveToElementText(browser.Document.body);
             int i = 0;

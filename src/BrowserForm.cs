@@ -354,7 +354,7 @@ namespace Daltevik
             }
 
             if (Settings.Default.flagEnableJavaScript)
-                Document.BrowserFormDownloadedNew((browser.Document.body).outerHTML, uri_manager.LastNavigatedUri, uri_manager.LastNavigatedUri);
+                Document.BrowserFormDownloadedNew(browser.Document.body.outerHTML, uri_manager.LastNavigatedUri, uri_manager.LastNavigatedUri);
             else
                 Document.BrowserFormDownloadedNew(browser.GetDocumentSource(), uri_manager.LastNavigatedUri, uri_manager.LastNavigatedUri);
 
@@ -654,9 +654,7 @@ namespace Daltevik
                     measured_file_size = e.Graphics.MeasureString(delimiter, e.Font, point, stringFormat);
                     point.X += measured_file_size.Width;
 
-                    Font f = new Font(e.Font, FontStyle.Regular);
                     e.Graphics.DrawString(url, e.Font, brush_url, point, stringFormat);
-                    f.Dispose();
                     brush_delimiter.Dispose();
                 }
                 else
@@ -1230,7 +1228,6 @@ namespace Daltevik
             {
                 int highlight_start = -1;
                 int highlight_end = 0;
-                int Length = source.Length;
                 // The loop bound is inclusive of end, so a run that reaches end is still closed
                 // and highlighted.
                 for (int i = start; i <= end; i++)

@@ -109,10 +109,10 @@ namespace Daltevik.Tests
         /// </summary>
         static object get(object o, string name)
         {
-            Type t = o.GetType();
-            while (t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null)
-                t = t.BaseType;
-            return t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+            FieldInfo field = null;
+            for (Type t = o.GetType(); field == null; t = t.BaseType)
+                field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            return field.GetValue(o);
         }
         static void call(object o, string name, params object[] args)
         {

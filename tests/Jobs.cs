@@ -300,20 +300,31 @@ namespace Daltevik.Tests
                 enter_uri(url);
                 // An empty folder: under Mono the dialog can hang making thumbnails of the files it lists.
                 string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "daltevik-" + Guid.NewGuid().ToString("N"))).FullName;
+                string was = Settings.Default.BrowserFormInitialDirectory;
                 Settings.Default.BrowserFormInitialDirectory = dir;
-                string f = Path.Combine(dir, "saved.htm");
-                save_as(f);
-                Assert.Equal("<!-- " + Program.AppTitle + " added: \nurl='" + url + "'-->\n\n<p>Kept</p>", File.ReadAllText(f));
-                ComboBox box = (ComboBox)get(b, "Uri");
-                call(b, "Uri_DropDown", box, EventArgs.Empty);
-                Assert.Contains(f, box.Items.Cast<string>());
-                Assert.DoesNotContain(url, box.Items.Cast<string>());
+                try
+                {
+                    string f = Path.Combine(dir, "saved.htm");
+                    save_as(f);
+                    Assert.Equal("<!-- " + Program.AppTitle + " added: \nurl='" + url + "'-->\n\n<p>Kept</p>", File.ReadAllText(f));
+                    ComboBox box = (ComboBox)get(b, "Uri");
+                    call(b, "Uri_DropDown", box, EventArgs.Empty);
+                    Assert.Contains(f, box.Items.Cast<string>());
+                    Assert.DoesNotContain(url, box.Items.Cast<string>());
 
-                // Saved over itself, the current file keeps its entry.
-                enter_uri(f);
-                save_as(f);
-                call(b, "Uri_DropDown", box, EventArgs.Empty);
-                Assert.Contains(f, box.Items.Cast<string>());
+                    // Saved over itself, the current file keeps its entry.
+                    enter_uri(f);
+                    save_as(f);
+                    call(b, "Uri_DropDown", box, EventArgs.Empty);
+                    Assert.Contains(f, box.Items.Cast<string>());
+                }
+                finally
+                {
+                    // Save wrote the folder into the settings.
+                    Settings.Default.BrowserFormInitialDirectory = was;
+                    Settings.Default.Save();
+                    Directory.Delete(dir, true);
+                }
             });
         }
 
